@@ -5,6 +5,10 @@ using AppServer;
 using KactusBridge;
 using Xunit;
 
+// Mono's configuration system is not safe to load from several threads at once, and every host
+// and channel reads it: the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>The stand-in server on a free port of this machine, and bridges connected to it as a COM client connects them.</summary>
 sealed class Server : IDisposable
 {
@@ -48,6 +52,12 @@ sealed class Server : IDisposable
         string error;
         Assert.Equal(0, bridge.ProgramLogin(new object[] { "ADMIN", "admin1" }, out data, out error));
         return bridge;
+    }
+
+    /// <summary>Item index of a packet (column names first, then the rows).</summary>
+    public static object[] Row(object packet, int index)
+    {
+        return (object[])((object[])packet)[index];
     }
 
     public void Dispose()

@@ -52,4 +52,31 @@ public class SessionTests : System.IDisposable
             Assert.Equal(3L, ((object[])((object[])rows)[1])[0]);
         }
     }
+
+    [Fact]
+    public void Login_after_a_lost_connection_gives_0_and_the_reason()
+    {
+        using (var bridge = server.Login())
+        {
+            server.Stop();
+            object data;
+            string error;
+            Assert.Equal(0, bridge.ProgramLogin(new object[] { "ADMIN", "admin1" }, out data, out error));
+            Assert.Equal(0, data);
+            Assert.NotEmpty(error);
+        }
+    }
+
+    [Fact]
+    public void Dispose_closes_the_channel()
+    {
+        var bridge = server.Login();
+        bridge.Dispose();
+        var e = Assert.Throws<COMException>(() => bridge.BuscarFechaServidor());
+        Assert.Contains("ObjectDisposedException", e.Message);
+
+        bridge = server.Login();
+        server.Stop();
+        bridge.Dispose();
+    }
 }

@@ -118,11 +118,16 @@ namespace AppServer
             return Packet(Command("SELECT * FROM " + Quote(table) + (where == "" ? "" : " WHERE " + where), values), -1);
         }
 
-        /// <summary>Runs work for a logged-in session under the database lock; an SQL error is a fault.</summary>
-        T Sql<T>(Func<T> work)
+        void RequireSession()
         {
             if (user == null)
                 throw new FaultException(NoSession);
+        }
+
+        /// <summary>Runs work for a logged-in session under the database lock; an SQL error is a fault.</summary>
+        T Sql<T>(Func<T> work)
+        {
+            RequireSession();
             lock (Db)
             {
                 try
@@ -216,7 +221,7 @@ namespace AppServer
         {
             object[] found;
             lock (Db)
-                found = Rows("SELECT code, user_type FROM users WHERE code = ? AND password = ?", pDataIN.Take(2).ToArray());
+                found = Rows("SELECT code, user_type FROM users WHERE code = ? AND password = ?", pDataIN);
             if (found.Length == 0)
             {
                 pDataOUT = new object[0];
@@ -233,10 +238,11 @@ namespace AppServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Dictionary<string, string> session = Sql(() => new Dictionary<string, string>
+            RequireSession();
+            Dictionary<string, string> session = new Dictionary<string, string>
             {
                 { "user", user }, { "user_type", userType }, { "company", company }
-            });
+            };
             pDataOUT = pDataIN.Select(name =>
             {
                 string value;
