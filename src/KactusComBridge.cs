@@ -37,9 +37,11 @@ namespace KactusBridge
         /// replays the last login input. So it relies on Set_Appserver and ProgramLogin having both
         /// run earlier on this instance. Only a login result of 1 becomes a COM error with the
         /// server's text; any other value counts as success.
+        /// The old channel is aborted first.
         /// </summary>
         void InicializaServer()
         {
+            ((IClientChannel)com).Abort();
             Set_Appserver(g_valueA, g_valueB);
 
             // ProgramLogin returns 0 on communication and timeout failures instead of throwing. A
@@ -76,39 +78,17 @@ namespace KactusBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ce)
             {
-                // The retry runs inside the catch block, not the try. A second failure therefore
-                // leaves as the raw exception, not as a COMException.
+                // The session is rebuilt but the delta is not sent again: the server may already
+                // have applied it. The caller is told and decides.
                 InicializaServer();
-
-                object oRes;
-                oRes = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (oRes == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return oRes;
-                }
+                throw new COMException(ce.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
                 InicializaServer();
-
-                object oRes;
-                oRes = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (oRes == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return oRes;
-                }
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -569,29 +549,17 @@ namespace KactusBridge
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ce)
             {
-                // After a fresh login the same input is sent again. A statement that reached the
-                // server before the connection dropped can therefore run a second time.
+                // After a fresh login the input is not sent again: a statement that reached the
+                // server before the connection dropped would run a second time.
                 InicializaServer();
-
-                // pDataIN is cast again because the cast inside the try is not in scope in this
-                // block.
-                object[] oVar = (object[])pDataIN;
-                object[] oSal;
-                int nRet = com.EjecutarSQL(oVar, out oSal, out pStError);
-                pDataOUT = oSal;
-                return nRet;
+                throw new COMException(ce.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
                 InicializaServer();
-
-                object[] oVar = (object[])pDataIN;
-                object[] oSal;
-                int nRet = com.EjecutarSQL(oVar, out oSal, out pStError);
-                pDataOUT = oSal;
-                return nRet;
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -80,6 +80,12 @@ public class ProviderTests : IDisposable
             int recsOut;
             bridge.AS_GetRecords("employees", -1, out recsOut, 0, "", ref parameters, ref owner);
             Assert.Equal(5, recsOut);
+
+            // After a lost connection the delta is not applied again: the new server keeps its 3 rows.
+            server.Restart();
+            Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("employees", new object[] { names, new object[] { 12, "Ines" } }, -1, out errors, ref owner));
+            bridge.AS_GetRecords("employees", -1, out recsOut, 0, "", ref parameters, ref owner);
+            Assert.Equal(3, recsOut);
         }
     }
 

@@ -44,10 +44,11 @@ public class SessionTests : System.IDisposable
         {
             object rows;
             string error;
-            Assert.Equal(0, bridge.EjecutarSQL(new object[] { "DELETE FROM employees" }, out rows, out error));
             server.Restart();
+            Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "DELETE FROM employees" }, out rows, out error));
 
             // The new server knows no session: without the replayed login this would return 1.
+            // The DELETE was not sent again, so every row is still there.
             Assert.Equal(0, bridge.EjecutarSQL(new object[] { "SELECT count(*) FROM employees" }, out rows, out error));
             Assert.Equal(3L, ((object[])((object[])rows)[1])[0]);
         }
