@@ -27,8 +27,8 @@ namespace KactusBridge
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KactusComBridge() { }
 
@@ -42,7 +42,7 @@ namespace KactusBridge
         void InicializaServer()
         {
             ((IClientChannel)com).Abort();
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // ProgramLogin returns 0 on communication and timeout failures instead of throwing. A
             // re-login that cannot reach the server therefore passes here, and the retried call
@@ -311,14 +311,14 @@ namespace KactusBridge
 
         #region IComBridge
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             // Both values are kept so InicializaServer can rebuild the channel after a lost
             // connection.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             
-            com = new ServiceWrapper<KactusBridge.ServiceReference.IBridgeService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KactusBridge.ServiceReference.IBridgeService>(host, port).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)

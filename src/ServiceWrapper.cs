@@ -10,16 +10,16 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Makes the WCF session channel to the application server at
-    /// net.tcp://{valueA}:{valueB}/KNmCtrchWCF (valueA the host, valueB the port).
+    /// net.tcp://{host}:{port}/KNmCtrchWCF.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmCtrchWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmCtrchWCF"));
             KnownTypesSerializerBehavior.ApplyTo(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
