@@ -112,7 +112,7 @@ namespace KactusBridge
 
             object[] v;
             // A value that is not an array is wrapped as one element, e.g. a single 5 becomes {5}.
-            if ((Params is object[]) && !(Params is System.DBNull))
+            if (Params is object[])
                 v = (object[])Params;
             else
             {
@@ -331,9 +331,8 @@ namespace KactusBridge
 
                 // The input must be an object[]; any other type is rethrown as COMException with
                 // the cast message.
-                object[] oVar = (object[])p_data_in;
                 object[] oSal;
-                int nRet = com.ProgramLogin(oVar, out oSal, out p_txtError);
+                int nRet = com.ProgramLogin((object[])p_data_in, out oSal, out p_txtError);
                 p_data_out = oSal;
                 
                 return nRet;
@@ -459,9 +458,8 @@ namespace KactusBridge
             try
             {
 
-                object[] oArr = (object[])pArrPrograma;
                 object[] oRes;
-                com.BuscarPathProgramaArreglo(oArr, pStParams, pStTipUsua, pStCodUsua, out oRes);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out oRes);
                 pDataOUT = oRes;
             }
             catch (FaultException ex)
@@ -487,9 +485,7 @@ namespace KactusBridge
         {
             try
             {
-                object[] oVar = (object[])pDataIN;
-                int nRet = com.GenerarRMT(oVar);
-                return nRet;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -513,8 +509,7 @@ namespace KactusBridge
         {
             try
             {
-                object[] oVar = (object[])pDataIN;
-                com.AsignaEmpresa(oVar);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -539,9 +534,8 @@ namespace KactusBridge
             try
             {
 
-                object[] oVar = (object[])pDataIN;
                 object[] oSal;
-                int nRet = com.EjecutarSQL(oVar, out oSal, out pStError);
+                int nRet = com.EjecutarSQL((object[])pDataIN, out oSal, out pStError);
                 pDataOUT = oSal;
                 return nRet;
             }
