@@ -50,7 +50,7 @@ public class SessionTests : System.IDisposable
             // The new server knows no session: without the replayed login this would return 1.
             // The DELETE was not sent again, so every row is still there.
             Assert.Equal(0, bridge.EjecutarSQL(new object[] { "SELECT count(*) FROM employees" }, out rows, out error));
-            Assert.Equal(3L, ((object[])((object[])rows)[1])[0]);
+            Assert.Equal(3L, Server.Row(rows, 1)[0]);
         }
     }
 
